@@ -571,7 +571,15 @@ namespace JalsaTo
         }
         private void save_record_btn_Click(object sender, EventArgs e)
         {
-     
+            try
+            {
+                save_record_localurl(show_debug_form.get_record(), save_url_txt.Text);
+                show_status("保存记录成功", System.Drawing.Color.Green);
+            }
+            catch (Exception ex)
+            {
+                show_status("保存记录失败：" + ex.Message, System.Drawing.Color.Red);
+            }
         }
 
         private void btn_show_command_btn_Click(object sender, EventArgs e)
@@ -630,6 +638,311 @@ namespace JalsaTo
         private void auto_read_proqty_txt_TextChanged(object sender, EventArgs e)
         {
 
+        }
+
+        public void show_status(String text, System.Drawing.Color color)
+        {
+            lb_status.Text = text;
+            lb_status.ForeColor = color;
+        }
+
+        // 加上地址和CRC发送一条命令并接收回复，未连接、异常或回复长度不对时返回null
+        public byte[] send_modbus(String cmd, int revLen)
+        {
+            if (conStatus == 0)
+            {
+                show_status("连接未打开", System.Drawing.Color.Red);
+                return null;
+            }
+            byte[] rdbuffer;
+            try
+            {
+                cmd = txt_slave.Text.PadLeft(2, '0') + cmd;
+                byte[] cmd_byte = FormatConvert.StrToHexByte(cmd + CRC.ToModbusCRC16(cmd));
+                lock (serialPort)
+                {
+                    show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-TX:" + ByteArrayToHexString(cmd_byte), 1);
+                    modbus.sendData(serialPort, cmd_byte, 0);
+                    rdbuffer = modbus.revData(serialPort, revLen);
+                }
+            }
+            catch (Exception ex)
+            {
+                show_status("通讯异常：" + ex.Message, System.Drawing.Color.Red);
+                return null;
+            }
+            if (revLen != rdbuffer.Length)
+            {
+                show_status("设备无应答", System.Drawing.Color.Red);
+                return null;
+            }
+            show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-RX:" + ByteArrayToHexString(rdbuffer), 1);
+            show_debug_form.add_record("", 1);
+            return rdbuffer;
+        }
+
+        // 03回复中的第n个寄存器
+        public static int get_reg(byte[] rdbuffer, int n)
+        {
+            return rdbuffer[3 + n * 2] * 256 + rdbuffer[4 + n * 2];
+        }
+
+        // 03回复中的第n个浮点数，低字在前
+        public static float get_float(byte[] rdbuffer, int n)
+        {
+            int i = 3 + n * 4;
+            return BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToUInt32(ByteArrayToHexStringTrim(new byte[] {
+                rdbuffer[i + 2], rdbuffer[i + 3], rdbuffer[i], rdbuffer[i + 1] }), 16)), 0);
+        }
+
+        public void read()
+        {
+            try
+            {
+                String[] val;
+                lock (serialPort)
+                {
+                    val = getPro();
+                }
+                this.Invoke(new EventHandler(delegate
+                {
+                    if (val.Length == 1)
+                    {
+                        show_status("读取失败，设备无应答", System.Drawing.Color.Red);
+                        return;
+                    }
+                    GroupBox[] gb = new GroupBox[8] { passage_1_gb, passage_2_gb, passage_3_gb, passage_4_gb, passage_5_gb, passage_6_gb, passage_7_gb, passage_8_gb };
+                    TextBox[] txt_4 = new TextBox[8] { passage_1_4_txt, passage_2_4_txt, passage_3_4_txt, passage_4_4_txt,
+                        passage_5_4_txt, passage_6_4_txt, passage_7_4_txt, passage_8_4_txt };
+                    TextBox[,] txt_val = new TextBox[8, 3] { { passage_1_05_txt, passage_1_2_txt, passage_1_3_txt },
+                        { passage_2_05_txt, passage_2_2_txt, passage_2_3_txt }, { passage_3_05_txt, passage_3_2_txt, passage_3_3_txt },
+                        { passage_4_05_txt, passage_4_2_txt, passage_4_3_txt }, { passage_5_05_txt, passage_5_2_txt, passage_5_3_txt },
+                        { passage_6_05_txt, passage_6_2_txt, passage_6_3_txt }, { passage_7_05_txt, passage_7_2_txt, passage_7_3_txt },
+                        { passage_8_05_txt, passage_8_2_txt, passage_8_3_txt } };
+                    for (int n = 0; n < 8; n++)
+                    {
+                        clearPassageVal(gb[n]);
+                        txt_4[n].Text = val[n];
+                        txt_val[n, getPassageVal(gb[n]) - 1].Text = val[n];
+                    }
+                }));
+            }
+            catch (Exception ex)
+            {
+                if (this.IsHandleCreated)
+                {
+                    this.BeginInvoke(new EventHandler(delegate
+                    {
+                        show_status("读取异常：" + ex.Message, System.Drawing.Color.Red);
+                    }));
+                }
+            }
+        }
+
+        public void read_ver_modbus()
+        {
+            byte[] rdbuffer = send_modbus("0300000003", 11);
+            if (rdbuffer == null)
+            {
+                return;
+            }
+            tb_product_type.Text = get_reg(rdbuffer, 0).ToString();
+            txt_series.Text = get_reg(rdbuffer, 1).ToString();
+            tb_firm_modelnumber.Text = get_reg(rdbuffer, 2).ToString();
+            show_status("读取设备信息成功", System.Drawing.Color.Green);
+        }
+
+        // 通讯参数（波特率、数据位、校验、停止位的序号）和地址
+        public void read_param_modbus()
+        {
+            byte[] rdbuffer = send_modbus("0300100005", 15);
+            if (rdbuffer == null)
+            {
+                return;
+            }
+            com_baudrate_set.SelectedIndex = get_reg(rdbuffer, 0);
+            cm_databit_set.SelectedIndex = get_reg(rdbuffer, 1);
+            cm_p_set.SelectedIndex = get_reg(rdbuffer, 2);
+            cm_stopbit_set.SelectedIndex = get_reg(rdbuffer, 3);
+            tx_slave_set.Text = get_reg(rdbuffer, 4).ToString("X2");
+        }
+
+        public void read_calibration()
+        {
+            byte[] rdbuffer = send_modbus("0300500008", 21);
+            if (rdbuffer == null)
+            {
+                return;
+            }
+            TextBox[] txt_adc = new TextBox[8] { passage_1_adc_txt, passage_2_adc_txt, passage_3_adc_txt, passage_4_adc_txt,
+                passage_5_adc_txt, passage_6_adc_txt, passage_7_adc_txt, passage_8_adc_txt };
+            for (int n = 0; n < 8; n++)
+            {
+                txt_adc[n].Text = get_reg(rdbuffer, n).ToString();
+            }
+        }
+
+        public TextBox[] get_passage_k()
+        {
+            return new TextBox[8] { passage_1_k, passage_2_k, passage_3_k, passage_4_k, passage_5_k, passage_6_k, passage_7_k, passage_8_k };
+        }
+
+        public TextBox[] get_passage_b()
+        {
+            return new TextBox[8] { passage_1_b, passage_2_b, passage_3_b, passage_4_b, passage_5_b, passage_6_b, passage_7_b, passage_8_b };
+        }
+
+        public void read_passage_k()
+        {
+            read_passage_float("0030", get_passage_k());
+        }
+
+        public void read_passage_b()
+        {
+            read_passage_float("0040", get_passage_b());
+        }
+
+        public void read_passage_float(String reg_addr, TextBox[] txt)
+        {
+            byte[] rdbuffer = send_modbus("03" + reg_addr + "0010", 37);
+            if (rdbuffer == null)
+            {
+                return;
+            }
+            for (int n = 0; n < 8; n++)
+            {
+                txt[n].Text = get_float(rdbuffer, n) + "";
+            }
+        }
+
+        // k写入0x0030，b写入0x0040，浮点数低字在前
+        public void save_passage()
+        {
+            String[] data = new String[2] { "", "" };
+            TextBox[][] txt = new TextBox[2][] { get_passage_k(), get_passage_b() };
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    foreach (TextBox box in txt[i])
+                    {
+                        String hex = BitConverter.ToUInt32(BitConverter.GetBytes(Convert.ToSingle(box.Text)), 0).ToString("X8");
+                        data[i] += hex.Substring(4, 4) + hex.Substring(0, 4);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                show_status("k、b必须是数字", System.Drawing.Color.Red);
+                return;
+            }
+            if (send_modbus("1000300010" + "20" + data[0], 8) != null && send_modbus("1000400010" + "20" + data[1], 8) != null)
+            {
+                show_status("保存k、b成功", System.Drawing.Color.Green);
+            }
+        }
+
+        public void update_bautrate()
+        {
+            String data = com_baudrate_set.SelectedIndex.ToString("X4") + cm_databit_set.SelectedIndex.ToString("X4")
+                + cm_p_set.SelectedIndex.ToString("X4") + cm_stopbit_set.SelectedIndex.ToString("X4");
+            if (send_modbus("100010000408" + data, 8) != null)
+            {
+                show_status("写入通讯参数成功，复位后生效", System.Drawing.Color.Green);
+            }
+        }
+
+        public void update_addr()
+        {
+            String addr;
+            try
+            {
+                addr = Convert.ToInt32(tx_slave_set.Text, 16).ToString("X4");
+            }
+            catch (Exception)
+            {
+                show_status("地址格式错误", System.Drawing.Color.Red);
+                return;
+            }
+            if (send_modbus("060014" + addr, 8) != null)
+            {
+                show_status("写入通讯参数和地址成功，复位后生效", System.Drawing.Color.Green);
+            }
+        }
+
+        public void reset_modbus()
+        {
+            if (send_modbus("0600200001", 8) != null)
+            {
+                show_status("复位成功", System.Drawing.Color.Green);
+            }
+        }
+
+        public void recovery()
+        {
+            if (send_modbus("0600200002", 8) != null)
+            {
+                show_status("已恢复出厂设置", System.Drawing.Color.Green);
+            }
+        }
+
+        public void replay_open()
+        {
+            if (send_modbus("050000FF00", 8) != null)
+            {
+                show_status("继电器已打开", System.Drawing.Color.Green);
+            }
+        }
+
+        public void replay_close()
+        {
+            if (send_modbus("0500000000", 8) != null)
+            {
+                show_status("继电器已关闭", System.Drawing.Color.Green);
+            }
+        }
+
+        // 读取继电器状态后取反，有延时则延时后恢复原状态
+        public void relay_reversal()
+        {
+            int delay = 0;
+            try
+            {
+                if (!relay_delayed_txt.Text.Equals(""))
+                {
+                    delay = Convert.ToInt32(relay_delayed_txt.Text);
+                }
+            }
+            catch (Exception)
+            {
+                show_status("延时必须是数字", System.Drawing.Color.Red);
+                return;
+            }
+            byte[] rdbuffer = send_modbus("0100000001", 6);
+            if (rdbuffer == null)
+            {
+                return;
+            }
+            String first = (rdbuffer[3] & 1) == 1 ? "FF00" : "0000";
+            if (send_modbus("050000" + (first.Equals("FF00") ? "0000" : "FF00"), 8) == null)
+            {
+                return;
+            }
+            show_status("继电器已翻转", System.Drawing.Color.Green);
+            if (delay > 0)
+            {
+                Delay(delay);
+                if (send_modbus("050000" + first, 8) != null)
+                {
+                    show_status("继电器已翻转，延时后已恢复", System.Drawing.Color.Green);
+                }
+            }
+        }
+
+        public void calibration_data()
+        {
+            setControlDisable();
+            read_calibration();
         }
 
         protected override void Dispose(bool disposing)

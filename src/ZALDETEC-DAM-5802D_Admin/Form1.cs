@@ -652,7 +652,7 @@ namespace JalsaTo
 				MessageBox.Show("获取异常");
 				return;
 			}
-			this.auto_read_analog.Interval = sec;
+			this.auto_read_analog.Interval = sec * 1000;
 			new Thread(read)
 			{
 				IsBackground = true
