@@ -388,7 +388,7 @@ namespace JalsaTo
                 FileStream fso = new FileStream("C:\\dalvavik\\5802d_set.txt", FileMode.Create, FileAccess.Write);
                 StreamWriter sw_save = new StreamWriter(fso);
                 sw_save.Write(contet_save);
-                sw_save.Close();
+                sw_save.Flush();
                 fso.Flush();
                 fso.Close();
             }

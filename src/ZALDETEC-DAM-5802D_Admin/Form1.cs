@@ -643,12 +643,16 @@ namespace JalsaTo
 				sec = second;
 				if (sec < 1)
 				{
+					this.auto_read_analog.Enabled = false;
+					this.lb_analog_status.Visible = false;
 					MessageBox.Show("设置时间不能低于1");
 					return;
 				}
 			}
 			catch (Exception)
 			{
+				this.auto_read_analog.Enabled = false;
+				this.lb_analog_status.Visible = false;
 				MessageBox.Show("获取异常");
 				return;
 			}

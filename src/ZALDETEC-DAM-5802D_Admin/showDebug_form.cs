@@ -23,22 +23,37 @@ namespace JalsaTo
         // 追加一行记录，读取线程也会调用
         public void add_record(String record, int type)
         {
-            if (this.IsHandleCreated)
+            lock (record_txt)
             {
-                this.BeginInvoke(new EventHandler(delegate
+                if (this.IsHandleCreated)
+                {
+                    this.BeginInvoke(new EventHandler(delegate
+                    {
+                        record_txt.AppendText(record + "\r\n");
+                    }));
+                }
+                else
                 {
                     record_txt.AppendText(record + "\r\n");
-                }));
+                }
             }
-            else
+        }
+
+        // 窗口显示时才建句柄，建好之前的记录都在锁内追加
+        protected override void CreateHandle()
+        {
+            lock (record_txt)
             {
-                record_txt.AppendText(record + "\r\n");
+                base.CreateHandle();
             }
         }
 
         public String get_record()
         {
-            return record_txt.Text;
+            lock (record_txt)
+            {
+                return record_txt.Text;
+            }
         }
     }
 }

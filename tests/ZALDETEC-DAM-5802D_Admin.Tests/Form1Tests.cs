@@ -20,7 +20,13 @@ namespace JalsaTo.Tests
             {
                 rig.get<RadioButton>("radioButton7").Checked = true;
                 rig.get<TextBox>("work_unit1_txt_2").Text = "MPa";
+                Exception crash = null;
+                System.Threading.ThreadExceptionEventHandler handler = (s, e) => crash = e.Exception;
+                Application.ThreadException += handler;
+                File.Delete(Path.Combine(rig.dir, "C:\\dalvavik\\5802d_set.txt"));
                 rig.form.Close();
+                Application.ThreadException -= handler;
+                Assert.Null(crash);
                 rig.open_form();
                 Assert.True(rig.get<RadioButton>("radioButton7").Checked);
                 Assert.Equal("MPa", rig.text("work_unit1_txt_2"));
@@ -76,6 +82,12 @@ namespace JalsaTo.Tests
                 Assert.False(rig.get<Timer>("auto_read_analog").Enabled);
                 tabs.SelectedTab = rig.get<TabPage>("Analog_Qty_Collection");
                 Assert.True(rig.get<Timer>("auto_read_analog").Enabled);
+
+                rig.get<TextBox>("auto_read_proqty_txt").Text = "0";
+                Timer closer = new Timer { Interval = 200, Enabled = true };
+                closer.Tick += (s, e) => { Form box = Application.OpenForms[Application.OpenForms.Count - 1]; if (box.Modal) box.Close(); };
+                Assert.True(rig.wait(() => !rig.get<Timer>("auto_read_analog").Enabled));
+                closer.Dispose();
             }
         }
 
