@@ -58,8 +58,8 @@ namespace JalsaTo
             add_caption(this.com_gb, "地址：", 10, 65);
             this.tx_slave_set = add(this.com_gb, new TextBox(), "", 70, 65, 50);
             this.tx_slave_set.KeyPress += new KeyPressEventHandler(this.tx_slave_set_KeyPress);
-            this.update_bautrate_btn = add(this.com_gb, new Button(), "写入", 165, 63, 90);
-            this.update_bautrate_btn.Click += new EventHandler(this.update_bautrate_btn_Click);
+            this.update_baudrate_btn = add(this.com_gb, new Button(), "写入", 165, 63, 90);
+            this.update_baudrate_btn.Click += new EventHandler(this.update_baudrate_btn_Click);
             this.btn_reset = add(this.com_gb, new Button(), "复位", 270, 63, 90);
             this.btn_reset.Click += new EventHandler(this.btn_reset_Click);
             this.btn_factory = add(this.com_gb, new Button(), "恢复出厂", 375, 63, 90);
@@ -128,8 +128,8 @@ namespace JalsaTo
             // 继电器
             this.relay_on_btn = add(this.Relay, new Button(), "打开", 20, 20, 90);
             this.relay_on_btn.Click += new EventHandler(this.relay_on_btn_Click);
-            this.replay_close_btn = add(this.Relay, new Button(), "关闭", 120, 20, 90);
-            this.replay_close_btn.Click += new EventHandler(this.replay_close_btn_Click);
+            this.relay_close_btn = add(this.Relay, new Button(), "关闭", 120, 20, 90);
+            this.relay_close_btn.Click += new EventHandler(this.relay_close_btn_Click);
             this.relay_reversal_btn = add(this.Relay, new Button(), "翻转", 220, 20, 90);
             this.relay_reversal_btn.Click += new EventHandler(this.relay_reversal_btn_Click);
             add_caption(this.Relay, "延时(ms)：", 20, 60);

@@ -427,10 +427,10 @@ namespace JalsaTo
             recovery();
         }
 
-        private void update_bautrate_btn_Click(object sender, EventArgs e)
+        private void update_baudrate_btn_Click(object sender, EventArgs e)
         {
             this.stopCali();
-            update_bautrate();
+            update_baudrate();
             update_addr();
         }
 
@@ -453,13 +453,13 @@ namespace JalsaTo
         private void relay_on_btn_Click(object sender, EventArgs e)
         {
             this.stopCali();
-            replay_open();
+            relay_open();
         }
 
-        private void replay_close_btn_Click(object sender, EventArgs e)
+        private void relay_close_btn_Click(object sender, EventArgs e)
         {
             this.stopCali();
-            replay_close();
+            relay_close();
         }
 
         private void relay_reversal_btn_Click(object sender, EventArgs e)
@@ -842,7 +842,7 @@ namespace JalsaTo
             }
         }
 
-        public void update_bautrate()
+        public void update_baudrate()
         {
             String data = com_baudrate_set.SelectedIndex.ToString("X4") + cm_databit_set.SelectedIndex.ToString("X4")
                 + cm_p_set.SelectedIndex.ToString("X4") + cm_stopbit_set.SelectedIndex.ToString("X4");
@@ -886,7 +886,7 @@ namespace JalsaTo
             }
         }
 
-        public void replay_open()
+        public void relay_open()
         {
             if (send_modbus("050000FF00", 8) != null)
             {
@@ -894,7 +894,7 @@ namespace JalsaTo
             }
         }
 
-        public void replay_close()
+        public void relay_close()
         {
             if (send_modbus("0500000000", 8) != null)
             {

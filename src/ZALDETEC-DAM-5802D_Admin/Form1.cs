@@ -192,7 +192,7 @@ namespace JalsaTo
 		private TextBox relay_delayed_txt;
 		private Label label1;
 		private Button relay_reversal_btn;
-		private Button replay_close_btn;
+		private Button relay_close_btn;
 		private Button relay_on_btn;
 		private Panel panel6;
 		private Label lb_status;
@@ -201,7 +201,7 @@ namespace JalsaTo
 		private GroupBox com_gb;
 		private Panel panel5;
 		private ComboBox com_baudrate_set;
-		private Button update_bautrate_btn;
+		private Button update_baudrate_btn;
 		private TextBox tx_slave_set;
 		private ComboBox cm_stopbit_set;
 		private Label label17;

@@ -130,7 +130,7 @@ namespace JalsaTo.Tests
             {
                 rig.get<TextBox>("tx_slave_set").Text = "02";
                 rig.get<ComboBox>("com_baudrate_set").Text = "19200";
-                rig.click("update_bautrate_btn");
+                rig.click("update_baudrate_btn");
                 Assert.True(rig.was_printed("write 0010: 5 1 0 0"));
                 rig.click("btn_reset");
                 Assert.True(rig.was_printed("restart: address 02, line settings [5, 1, 0, 0]"));
@@ -153,7 +153,7 @@ namespace JalsaTo.Tests
                 rig.get<TextBox>("passage_1_k").Text = "3";
                 rig.click("save_passage_parm_btn");
                 rig.get<TextBox>("tx_slave_set").Text = "07";
-                rig.click("update_bautrate_btn");
+                rig.click("update_baudrate_btn");
                 rig.click("btn_reset");
                 rig.get<TextBox>("txt_slave").Text = "07";
                 rig.click("btn_factory");
@@ -172,7 +172,7 @@ namespace JalsaTo.Tests
             {
                 rig.get<TabControl>("tabControl1").SelectedTab = rig.get<TabPage>("Relay");
                 rig.click("relay_on_btn");
-                rig.click("replay_close_btn");
+                rig.click("relay_close_btn");
                 Assert.True(rig.was_printed("relay off"));
                 Assert.Equal(new[] { "relay on", "relay off" }, rig.printed);
 
