@@ -15,15 +15,15 @@ namespace JalsaTo
             String[] _return = new String[8] ;
             float val = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToUInt32("01004010", 16)), 0);
 
-            String slave = "48";
+            String reg_count = "48";
             String slave_text = txt_slave.Text.PadLeft(2, '0');
             String func_code = "03";
             String reg_addr = "0060";
 
-            String slave_read = slave == "" ? "0000" : int.Parse(slave).ToString("X").PadLeft(4, '0');
-            String read_cmd = slave_text + func_code + reg_addr + slave_read + CRC.ToModbusCRC16(slave_text + func_code + reg_addr + slave_read);
+            String reg_count_hex = reg_count == "" ? "0000" : int.Parse(reg_count).ToString("X").PadLeft(4, '0');
+            String read_cmd = slave_text + func_code + reg_addr + reg_count_hex + CRC.ToModbusCRC16(slave_text + func_code + reg_addr + reg_count_hex);
 
-            Int32 revLen = Convert.ToInt32(slave) * 2 + 5;//总接收数据量 
+            Int32 revLen = Convert.ToInt32(reg_count) * 2 + 5;//总接收数据量 
             show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-TX:" + ByteArrayToHexString(FormatConvert.StrToHexByte(read_cmd)), 1);
 
             
@@ -39,14 +39,14 @@ namespace JalsaTo
             show_debug_form.add_record("", 1);
             String hex = ByteArrayToHexStringTrim(rdbuffer);
 
-            byte[] adc_buffer = new byte[96] ;
+            byte[] value_buffer = new byte[96] ;
             for(int a = 0; a < 96; a ++)
             {
-                adc_buffer[a] = rdbuffer[a + 3];
+                value_buffer[a] = rdbuffer[a + 3];
             }
 
             GroupBox[] arry_gd = new GroupBox[8] {passage_1_gb ,passage_2_gb ,passage_3_gb ,passage_4_gb ,passage_5_gb ,passage_6_gb ,passage_7_gb ,passage_8_gb };
-            int a_3 = 0;
+            int range_offset = 0;
             TextBox[] txt_adc = new TextBox[8] { passage_1_4_txt ,passage_2_4_txt ,passage_3_4_txt, passage_4_4_txt, passage_5_4_txt,
                 passage_6_4_txt,passage_7_4_txt,passage_8_4_txt };
             var vol_gb_val = 1;
@@ -56,34 +56,34 @@ namespace JalsaTo
                 vol_gb_val = this.getPassageVal(arry_gd[n]);
                 if (vol_gb_val==1)
                 {
-                    a_3 = 0;
+                    range_offset = 0;
                     val = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToUInt32(ByteArrayToHexStringTrim(new byte[] {
-                        adc_buffer[ (n + 1)*4- 2 + a_3] ,
-                        adc_buffer[ (n + 1)*4 - 1 + a_3],
-                        adc_buffer[ (n + 1)*4 - 4 + a_3],
-                        adc_buffer[ (n + 1)*4 - 3 + a_3]
+                        value_buffer[ (n + 1)*4- 2 + range_offset] ,
+                        value_buffer[ (n + 1)*4 - 1 + range_offset],
+                        value_buffer[ (n + 1)*4 - 4 + range_offset],
+                        value_buffer[ (n + 1)*4 - 3 + range_offset]
                     }), 16)), 0);
                     _return[n] = val + "";
                 }
                 else if (vol_gb_val == 2)
                 {
-                    a_3 = 32;
+                    range_offset = 32;
                     val = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToUInt32(ByteArrayToHexStringTrim(new byte[] {
-                        adc_buffer[ (n + 1)*4- 2 + a_3] ,
-                        adc_buffer[ (n + 1)*4 - 1 + a_3],
-                        adc_buffer[ (n + 1)*4 - 4 + a_3],
-                        adc_buffer[ (n + 1)*4 - 3 + a_3]
+                        value_buffer[ (n + 1)*4- 2 + range_offset] ,
+                        value_buffer[ (n + 1)*4 - 1 + range_offset],
+                        value_buffer[ (n + 1)*4 - 4 + range_offset],
+                        value_buffer[ (n + 1)*4 - 3 + range_offset]
                     }), 16)), 0);
                     _return[n] = val + "";
                 }
                 else if (vol_gb_val == 3)
                 {
-                    a_3 = 64;
+                    range_offset = 64;
                     val = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToUInt32(ByteArrayToHexStringTrim(new byte[] {
-                        adc_buffer[ (n + 1)*4- 2 + a_3] ,
-                        adc_buffer[ (n + 1)*4 - 1 + a_3],
-                        adc_buffer[ (n + 1)*4 - 4 + a_3],
-                        adc_buffer[ (n + 1)*4 - 3 + a_3]
+                        value_buffer[ (n + 1)*4- 2 + range_offset] ,
+                        value_buffer[ (n + 1)*4 - 1 + range_offset],
+                        value_buffer[ (n + 1)*4 - 4 + range_offset],
+                        value_buffer[ (n + 1)*4 - 3 + range_offset]
                     }), 16)), 0);
                     _return[n] = val + "";
                 }
@@ -372,7 +372,7 @@ namespace JalsaTo
                     gbVol[iv] = "0~20mA：";
                 }
             }
-            String contet_save = "cm_serialport:" + cm_serialport.Text+ "\ncom_baudrate_show:" + com_baudrate_show.Text
+            String content_save = "cm_serialport:" + cm_serialport.Text+ "\ncom_baudrate_show:" + com_baudrate_show.Text
                 + "\ncomDataBits:" + comDataBits.Text + "\ncomParityBits:" + comParityBits.Text + "\ncomStopBits:" + comStopBits.Text
                 + "\nwork_unit1_txt_1:" + work_unit1_txt_1.Text + "\nwork_unit1_txt_2:" + work_unit1_txt_2.Text + "\nwork_unit1_txt_3:" + work_unit1_txt_3.Text + "\nwork_unit1_txt_4:" + work_unit1_txt_4.Text
                 + "\nwork_unit1_txt_5:" + work_unit1_txt_5.Text + "\nwork_unit1_txt_6:" + work_unit1_txt_6.Text + "\nwork_unit1_txt_7:" + work_unit1_txt_7.Text + "\nwork_unit1_txt_8:" + work_unit1_txt_8.Text
@@ -387,7 +387,7 @@ namespace JalsaTo
             {
                 FileStream fso = new FileStream("C:\\dalvavik\\5802d_set.txt", FileMode.Create, FileAccess.Write);
                 StreamWriter sw_save = new StreamWriter(fso);
-                sw_save.Write(contet_save);
+                sw_save.Write(content_save);
                 sw_save.Flush();
                 fso.Flush();
                 fso.Close();
@@ -396,7 +396,7 @@ namespace JalsaTo
             {
                 FileStream fso = new FileStream("C:\\dalvavik\\5802d_set.txt", FileMode.Create, FileAccess.Write);
                 StreamWriter sw_save = new StreamWriter(fso);
-                sw_save.WriteLine(contet_save);
+                sw_save.WriteLine(content_save);
                 sw_save.Close();
                 fso.Close();
             }

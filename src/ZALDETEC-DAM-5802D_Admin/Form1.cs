@@ -606,9 +606,9 @@ namespace JalsaTo
 					this.passage_8_b.Text = "";
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				MessageBox.Show("连接异常", ex2.Message);
+				MessageBox.Show("连接异常", ex.Message);
 			}
 		}
 
