@@ -13,7 +13,7 @@ namespace JalsaTo
         public string[] getPro()
         {
             String[] _return = new String[8] ;
-            float val = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToUInt32("01004010", 16)), 0);
+            float val;
 
             String reg_count = "48";
             String slave_text = txt_slave.Text.PadLeft(2, '0');
@@ -24,20 +24,18 @@ namespace JalsaTo
             String read_cmd = slave_text + func_code + reg_addr + reg_count_hex + CRC.ToModbusCRC16(slave_text + func_code + reg_addr + reg_count_hex);
 
             Int32 revLen = Convert.ToInt32(reg_count) * 2 + 5;//总接收数据量 
-            show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-TX:" + ByteArrayToHexString(FormatConvert.StrToHexByte(read_cmd)), 1);
+            show_debug_form.add_record(DateTime.Now.ToString() + "-TX:" + ByteArrayToHexString(FormatConvert.StrToHexByte(read_cmd)), 1);
 
             
             modbus.sendData(serialPort, FormatConvert.StrToHexByte(read_cmd), 0);
             byte[] rdbuffer = modbus.revData(serialPort, revLen);
             if (revLen != rdbuffer.Length)
             {
-                _return = new String[1] ;
-                return _return;
+                return new String[1];
             }
 
-            show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-RX:" + ByteArrayToHexString(rdbuffer), 1);
+            show_debug_form.add_record(DateTime.Now.ToString() + "-RX:" + ByteArrayToHexString(rdbuffer), 1);
             show_debug_form.add_record("", 1);
-            String hex = ByteArrayToHexStringTrim(rdbuffer);
 
             byte[] value_buffer = new byte[96] ;
             for(int a = 0; a < 96; a ++)
@@ -47,8 +45,6 @@ namespace JalsaTo
 
             GroupBox[] arry_gd = new GroupBox[8] {passage_1_gb ,passage_2_gb ,passage_3_gb ,passage_4_gb ,passage_5_gb ,passage_6_gb ,passage_7_gb ,passage_8_gb };
             int range_offset = 0;
-            TextBox[] txt_adc = new TextBox[8] { passage_1_4_txt ,passage_2_4_txt ,passage_3_4_txt, passage_4_4_txt, passage_5_4_txt,
-                passage_6_4_txt,passage_7_4_txt,passage_8_4_txt };
             var vol_gb_val = 1;
             for (int n = 0; n < 8; n++)
             {
@@ -158,7 +154,7 @@ namespace JalsaTo
                 if (control != null && control.Tag != null && control.Tag.ToString().Equals("passage"))
                 {
                     RadioButton a = gb.Controls[n] as RadioButton;
-                    if (control.Text.ToString().Equals(sel_text))
+                    if (control.Text.Equals(sel_text))
                     {
                         a.Checked = true;
                         result = 1;
@@ -177,16 +173,12 @@ namespace JalsaTo
                 control = gb.Controls[n];
                 if (control != null)
                 {
-                    if (control.Tag != null && control.Tag.ToString().Equals("passagetext"))
-                    {
-                        TextBox textbox = gb.Controls[n] as TextBox;
-                    }
                     if (control.Tag != null && control.Tag.ToString().Equals("passage"))
                     {
                         RadioButton a = gb.Controls[n] as RadioButton;
                         if (a.Checked)
                         {
-                            val = control.Text.ToString();
+                            val = control.Text;
                         }
                     }
                 }
@@ -280,7 +272,6 @@ namespace JalsaTo
             {
                 Application.DoEvents();
             }
-            return;
         }
         // ascii 转16进制字符串  
         public static string ByteArrayToHexString(byte[] data)
@@ -317,7 +308,6 @@ namespace JalsaTo
             if (!File.Exists(fileurl))
             {
                 FileStream fso = new FileStream(fileurl, FileMode.Create, FileAccess.Write);
-                StreamWriter sw_save = new StreamWriter(fso);
                 Byte[] ss = System.Text.Encoding.Default.GetBytes(content);
                 fso.Write(ss, 0, ss.Length);
                 fso.Flush();
@@ -599,8 +589,7 @@ namespace JalsaTo
 
         private void btn_setText_class_Click(object sender, EventArgs e)
         {
-            Controller_Test as0 = new Controller_Test();
-            as0.setControl(save_url_txt);
+            new Controller_Test().setControl(save_url_txt);
         }
 
         private void y_btn_Click(object sender, EventArgs e)
@@ -661,7 +650,7 @@ namespace JalsaTo
                 byte[] cmd_byte = FormatConvert.StrToHexByte(cmd + CRC.ToModbusCRC16(cmd));
                 lock (serialPort)
                 {
-                    show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-TX:" + ByteArrayToHexString(cmd_byte), 1);
+                    show_debug_form.add_record(DateTime.Now.ToString() + "-TX:" + ByteArrayToHexString(cmd_byte), 1);
                     modbus.sendData(serialPort, cmd_byte, 0);
                     rdbuffer = modbus.revData(serialPort, revLen);
                 }
@@ -676,7 +665,7 @@ namespace JalsaTo
                 show_status("设备无应答", System.Drawing.Color.Red);
                 return null;
             }
-            show_debug_form.add_record(DateTime.Now.ToLocalTime().ToString() + "-RX:" + ByteArrayToHexString(rdbuffer), 1);
+            show_debug_form.add_record(DateTime.Now.ToString() + "-RX:" + ByteArrayToHexString(rdbuffer), 1);
             show_debug_form.add_record("", 1);
             return rdbuffer;
         }

@@ -435,7 +435,6 @@ namespace JalsaTo
 			if (!File.Exists(path))
 			{
 				FileStream fs1 = new FileStream(path, FileMode.Create, FileAccess.Write);
-				new StreamWriter(fs1);
 				fs1.Flush();
 				fs1.Close();
 			}
@@ -447,8 +446,7 @@ namespace JalsaTo
 				string line;
 				while ((line = sr.ReadLine()) != null)
 				{
-					last_str = line.ToString();
-					_ = last_str.Substring(0, last_str.IndexOf(":"));
+					last_str = line;
 					dict.Add(last_str.Substring(0, last_str.IndexOf(":")), last_str.Substring(last_str.IndexOf(":") + 1, last_str.Length - last_str.IndexOf(":") - 1));
 				}
 				sr.Close();
@@ -628,19 +626,17 @@ namespace JalsaTo
 				this.lb_analog_status.Visible = false;
 				return;
 			}
-			int sec = 15;
+			int sec;
 			try
 			{
-				int second = 1;
 				if (this.auto_read_proqty_txt.Text.Equals(""))
 				{
-					second = 1;
+					sec = 1;
 				}
 				else
 				{
-					second = Convert.ToInt32(this.auto_read_proqty_txt.Text);
+					sec = Convert.ToInt32(this.auto_read_proqty_txt.Text);
 				}
-				sec = second;
 				if (sec < 1)
 				{
 					this.auto_read_analog.Enabled = false;
